@@ -421,8 +421,8 @@ namespace LedTest
                 }
                 byte[] gb2312Buff = new byte[32];
                 Array.Copy(recBuff, 35, gb2312Buff, 0, 32);
-                // Unused bytes after the text are zero and stay in the string as NUL characters.
-                voiceContent = System.Text.Encoding.GetEncoding("gb2312").GetString(gb2312Buff);
+                // Unused bytes after the text are zero and are trimmed from the string.
+                voiceContent = System.Text.Encoding.GetEncoding("gb2312").GetString(gb2312Buff).TrimEnd('\0');
             }
         }
 
