@@ -99,6 +99,7 @@ namespace Communication
             {
                 // Broadcast goes to the given port, but reinit on failure uses the stored unicast
                 // port.
+                UdpSocket.EnableBroadcast = true;
                 UdpSocket.BeginSendTo(buf, 0, buf.Length, SocketFlags.None, new IPEndPoint(IPAddress.Broadcast, port), null, UdpSocket);
             }
             catch
