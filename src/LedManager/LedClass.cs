@@ -71,12 +71,9 @@ namespace LedManager
         {
             if (this.CommunicationType==0)
             {
-                if (Udpsk != null)
-                {
-                    Udpsk.SendData(buf);
-                }
-                else
-                    Udpsk = new MyUdpSocket();
+                if (Udpsk == null)
+                    SocketInit();
+                Udpsk.SendData(buf);
             }
         }
 
@@ -90,7 +87,7 @@ namespace LedManager
                     returnValues = Udpsk.GetBuffer();
                 }
                 else
-                    Udpsk = new MyUdpSocket();
+                    SocketInit();
             }
             return returnValues;
         }

@@ -1,4 +1,5 @@
 using System.Threading;
+using LedManager;
 using Xunit;
 
 namespace LedTest.Tests
@@ -51,6 +52,14 @@ namespace LedTest.Tests
         {
             AppManager.Read(0, "127.0.0.2", "", 9600);
             Assert.Equal(0, AppManager.recState);
+        }
+
+        [Fact]
+        public void ReadBeforeSocketInitStillReachesTheCard()
+        {
+            AppManager.led = new LedClass { LedIp = "127.0.0.1" };
+            AppManager.Read(0, "127.0.0.1", "", 9600);
+            Assert.Equal(49, AppManager.recState);
         }
     }
 }
