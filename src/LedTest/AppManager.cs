@@ -54,10 +54,14 @@ namespace LedTest
                     break;
                 case 1: //232串口
                     openCom(port, baudRate);
-                    serialPort.Write(sendBuff, 0, sendBuff.Length);
-                    // The handler is attached after writing and removed in the handler, so one
-                    // handler serves one reply.
+                    // openCom has already shown why the port did not open; nothing is sent.
+                    if (!serialPort.IsOpen)
+                        break;
+                    // The handler is attached once, before writing, and removed in the handler, so
+                    // one handler serves one reply.
+                    serialPort.DataReceived -= new SerialDataReceivedEventHandler(SerialPort_DataReceived);
                     serialPort.DataReceived += new SerialDataReceivedEventHandler(SerialPort_DataReceived);
+                    serialPort.Write(sendBuff, 0, sendBuff.Length);
                     // The sleep keeps the caller waiting so the handler can set recState before
                     // Set returns.
                     System.Threading.Thread.Sleep(3000);
@@ -86,8 +90,11 @@ namespace LedTest
                     break;
                 case 1: //232串口
                     openCom(port, baudRate);
-                    serialPort.Write(sendBuff, 0, sendBuff.Length);
+                    if (!serialPort.IsOpen)
+                        break;
+                    serialPort.DataReceived -= new SerialDataReceivedEventHandler(SerialPort_DataReceived);
                     serialPort.DataReceived += new SerialDataReceivedEventHandler(SerialPort_DataReceived);
+                    serialPort.Write(sendBuff, 0, sendBuff.Length);
                     System.Threading.Thread.Sleep(3000);
                     break;
                 default:

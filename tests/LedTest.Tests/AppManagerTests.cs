@@ -1,4 +1,6 @@
+using System.Linq;
 using System.Threading;
+using System.Windows.Forms;
 using LedManager;
 using Xunit;
 
@@ -60,6 +62,18 @@ namespace LedTest.Tests
             AppManager.led = new LedClass { LedIp = "127.0.0.1" };
             AppManager.Read(0, "127.0.0.1", "", 9600);
             Assert.Equal(49, AppManager.recState);
+        }
+
+        [Fact]
+        public void SerialPortThatWillNotOpenIsNoReply()
+        {
+            // 打不开的串口只在消息框中报告; 计时器替用户关掉消息框
+            var timer = new System.Windows.Forms.Timer { Interval = 300 };
+            timer.Tick += (sender, e) => { foreach (Form form in Application.OpenForms.Cast<Form>().ToArray()) form.Close(); };
+            timer.Start();
+            AppManager.Read(1, "", "COM99", 9600);
+            timer.Stop();
+            Assert.Equal(0, AppManager.recState);
         }
     }
 }
