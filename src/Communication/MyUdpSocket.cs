@@ -17,6 +17,7 @@ namespace Communication
         private string IpAddress;//ip 地址
         private int Port;      //端口
         public List<byte[]> m_Buffer = new List<byte[]>();
+        private object m_Lock = new object();//m_Buffer 的锁, 接收线程与调用者共用
 
         public MyUdpSocket()
         {
@@ -33,30 +34,31 @@ namespace Communication
             UdpSocket = new Socket(EndPoint.Address.AddressFamily, SocketType.Dgram, ProtocolType.Udp);//创建socket对象
 
             // Every call starts another receive thread, including the reinit from the send error
-            // paths.
+            // paths; the thread of the replaced socket then ends.
             BeginReceive();
         }
         public void BeginReceive()
         {
             Thread threadr = new Thread(this.ReceiveData);
             threadr.IsBackground = true;
-            threadr.Start();
+            threadr.Start(UdpSocket);
         }
-        private void ReceiveData()
+        private void ReceiveData(object state)
         {
-            while (true)
+            Socket socket = (Socket)state;
+            while (socket == UdpSocket)
             {
                 try
                 {
                     // Before any send the socket has no local endpoint and Receive would throw;
                     // the half-second sleep slows the retry loop while the exception is caught
                     // below.
-                    if (UdpSocket.LocalEndPoint == null)
+                    if (socket.LocalEndPoint == null)
                         Thread.Sleep(500);
                     // A 2 MB buffer is allocated per datagram, far above the 64 KB UDP limit.
                     byte[] buffer = new byte[1024 * 2048];
                     int Size = 0;
-                    Size = UdpSocket.Receive(buffer);
+                    Size = socket.Receive(buffer);
                     byte[] recBuff = new byte[Size];
                     Array.Copy(buffer, recBuff, Size);
                     AddQueue(recBuff);
@@ -117,11 +119,14 @@ namespace Communication
             List<byte[]> returnValue = new List<byte[]>();
             try
             {
-                foreach (var item in m_Buffer)
+                lock (m_Lock)
                 {
-                    returnValue.Add(item);
+                    foreach (var item in m_Buffer)
+                    {
+                        returnValue.Add(item);
+                    }
+                    m_Buffer = new List<byte[]>();
                 }
-                m_Buffer = new List<byte[]>();
             }
             catch
             {
@@ -133,14 +138,18 @@ namespace Communication
         {
             // Keeps the queue short: once it holds six datagrams, all are dropped before adding
             // the new one, so only fresh replies remain.
-            if (m_Buffer.Count > 5)
-                m_Buffer.Clear();
-            m_Buffer.Add(buffer);
+            lock (m_Lock)
+            {
+                if (m_Buffer.Count > 5)
+                    m_Buffer.Clear();
+                m_Buffer.Add(buffer);
+            }
         }
 
         public void ClearQueue()
         {
-            m_Buffer.Clear();
+            lock (m_Lock)
+                m_Buffer.Clear();
         }
 
     }
