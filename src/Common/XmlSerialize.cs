@@ -51,10 +51,10 @@ namespace Common
         public static T XmlFileToObjct<T>(string path)
         {
             System.Xml.Serialization.XmlSerializer xs = new System.Xml.Serialization.XmlSerializer(typeof(T));
-            // The stream is left open after deserializing, so the file handle lives until the
-            // stream is finalized.
-            Stream fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-            return (T)xs.Deserialize(fs);
+            using (Stream fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            {
+                return (T)xs.Deserialize(fs);
+            }
         }
 
         /// <summary>
