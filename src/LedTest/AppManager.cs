@@ -376,12 +376,12 @@ namespace LedTest
                 }
                 recState = (byte)49;//读取参数成功
                 // 255 in a field means unset, erased memory, and maps to the default.
-                show = recBuff[27] == 255 ? 2 : recBuff[27];
-                voice = recBuff[28] == 255 ? 1 : recBuff[28];
-                device = recBuff[29] == 255 ? 0 : recBuff[29];
-                rs485Badurt = recBuff[30] == 255 ? 1 : recBuff[30];
-                unitHeight = recBuff[31] == 255 ? 0 : recBuff[31];
-                colorOrder = recBuff[32] == 255 ? 0 : recBuff[32];
+                show = recBuff[27] == 255 ? DefaultParm.SHOW : recBuff[27];
+                voice = recBuff[28] == 255 ? DefaultParm.VOICE_MODE : recBuff[28];
+                device = recBuff[29] == 255 ? DefaultParm.DRIVER : recBuff[29];
+                rs485Badurt = recBuff[30] == 255 ? DefaultParm.RS485 : recBuff[30];
+                unitHeight = recBuff[31] == 255 ? DefaultParm.UNIT : recBuff[31];
+                colorOrder = recBuff[32] == 255 ? DefaultParm.COLOR : recBuff[32];
                 if (recBuff[33] != 255 && recBuff[34] != 255)
                 {
                     // In byte 33 the top two bits are the enable flag (01 disables), bits 4-5 are
@@ -402,16 +402,16 @@ namespace LedTest
                 else
                 {
                     errorEnable = true;
-                    displayIndex = "1";
-                    errorTime = "6";
-                    errAction = 1;
+                    displayIndex = DefaultParm.DISPLAY_INDEX;
+                    errorTime = DefaultParm.ERROR_TIME;
+                    errAction = DefaultParm.NORMAL_ACTION;
                 }
                 // This is overwritten by the check below, which sets the same values when the time
                 // bytes are unset.
                 if (recBuff[28] == 255)
                 {
-                    ntpTime = "60";
-                    timeZero = "8";
+                    ntpTime = DefaultParm.NTP_TIME;
+                    timeZero = DefaultParm.NTP_TIMEZERO;
                 }
                 if (recBuff[67] != 255 && recBuff[68] != 255 && recBuff[69] != 255)
                 {
@@ -422,9 +422,9 @@ namespace LedTest
                 {
                     // When time sync is unset, voice is forced to 1 as well, overriding the value
                     // read above.
-                    voice = 1;
-                    ntpTime = "60";
-                    timeZero = "8";
+                    voice = DefaultParm.VOICE_MODE;
+                    ntpTime = DefaultParm.NTP_TIME;
+                    timeZero = DefaultParm.NTP_TIMEZERO;
                 }
                 byte[] gb2312Buff = new byte[32];
                 Array.Copy(recBuff, 35, gb2312Buff, 0, 32);
