@@ -24,20 +24,17 @@ namespace Common
         }
 
         /// <summary>
-        /// Throws if the text is not valid XML for T; the default(T) start value is never returned
-        /// on failure.
+        /// Throws if the text is not valid XML for T.
         /// </summary>
         public static T DeXMLSerialize<T>(string xmlString)
         {
-            T s = default(T);
             StringBuilder sb = new StringBuilder();
             sb.Append(xmlString);
             System.Xml.Serialization.XmlSerializer xml = new System.Xml.Serialization.XmlSerializer(typeof(T));
             using (TextReader reader = new StringReader(sb.ToString()))
             {
-                s = (T)xml.Deserialize(reader);
+                return (T)xml.Deserialize(reader);
             }
-            return s;
         }
 
         #region xml文件与Object互换方法

@@ -57,8 +57,7 @@ namespace Communication
                         Thread.Sleep(500);
                     // A 2 MB buffer is allocated per datagram, far above the 64 KB UDP limit.
                     byte[] buffer = new byte[1024 * 2048];
-                    int Size = 0;
-                    Size = socket.Receive(buffer);
+                    int Size = socket.Receive(buffer);
                     byte[] recBuff = new byte[Size];
                     Array.Copy(buffer, recBuff, Size);
                     AddQueue(recBuff);

@@ -111,7 +111,7 @@ namespace LedTest
         {
             try
             {
-                if (serialPort.IsOpen == true)
+                if (serialPort.IsOpen)
                 {
                     serialPort.Close();
                     serialPort.PortName = portName;
@@ -146,11 +146,10 @@ namespace LedTest
         private static void RecUdp()
         {
             int times = 300;
-            List<byte[]> list = new List<byte[]>();
             while (times > 0)
             {
                 times--;
-                list = led.GetData();
+                List<byte[]> list = led.GetData();
                 if (list.Count != 0)
                 {
                     RecData(list[0]);
@@ -261,13 +260,13 @@ namespace LedTest
             sendBuff[nIndex++] = 0x17;
             sendBuff[nIndex++] = 0x18;
             sendBuff[nIndex++] = 0x19;
-            sendBuff[nIndex++] = (byte)0x1a;
-            sendBuff[nIndex++] = (byte)0x1b;
-            sendBuff[nIndex++] = (byte)0x1c;
-            sendBuff[nIndex++] = (byte)0x1d;
-            sendBuff[nIndex++] = (byte)0x1e;
-            sendBuff[nIndex++] = (byte)0x1f;
-            sendBuff[nIndex++] = (byte)0x20;
+            sendBuff[nIndex++] = 0x1a;
+            sendBuff[nIndex++] = 0x1b;
+            sendBuff[nIndex++] = 0x1c;
+            sendBuff[nIndex++] = 0x1d;
+            sendBuff[nIndex++] = 0x1e;
+            sendBuff[nIndex++] = 0x1f;
+            sendBuff[nIndex++] = 0x20;
             sendBuff[nIndex++] = 0xff;
             sendBuff[nIndex++] = 0xff;
             byte[] buff = new byte[nIndex];
@@ -320,8 +319,8 @@ namespace LedTest
             sendBuff[nIndex++] = (byte)rs485Badurt;
             sendBuff[nIndex++] = (byte)unitHeight;
             sendBuff[nIndex++] = (byte)colorOrder;
-            sendBuff[nIndex++] = (byte)0x11;
-            sendBuff[nIndex++] = (byte)0x12;
+            sendBuff[nIndex++] = 0x11;
+            sendBuff[nIndex++] = 0x12;
             for (int k = 0; k < 32; k++)
             {
                 if (k < gb2312VoiceContent.Length)
@@ -340,13 +339,13 @@ namespace LedTest
             sendBuff[nIndex++] = 0x17;
             sendBuff[nIndex++] = 0x18;
             sendBuff[nIndex++] = 0x19;
-            sendBuff[nIndex++] = (byte)0x1a;
-            sendBuff[nIndex++] = (byte)0x1b;
-            sendBuff[nIndex++] = (byte)0x1c;
-            sendBuff[nIndex++] = (byte)0x1d;
-            sendBuff[nIndex++] = (byte)0x1e;
-            sendBuff[nIndex++] = (byte)0x1f;
-            sendBuff[nIndex++] = (byte)0x20;
+            sendBuff[nIndex++] = 0x1a;
+            sendBuff[nIndex++] = 0x1b;
+            sendBuff[nIndex++] = 0x1c;
+            sendBuff[nIndex++] = 0x1d;
+            sendBuff[nIndex++] = 0x1e;
+            sendBuff[nIndex++] = 0x1f;
+            sendBuff[nIndex++] = 0x20;
             sendBuff[nIndex++] = 0xff;
             sendBuff[nIndex++] = 0xff;
             byte[] buff = new byte[nIndex];
@@ -374,7 +373,7 @@ namespace LedTest
                     recState = 50;
                     return; //接收的数据长度小于设置的长度
                 }
-                recState = (byte)49;//读取参数成功
+                recState = 49;//读取参数成功
                 // 255 in a field means unset, erased memory, and maps to the default.
                 show = recBuff[27] == 255 ? DefaultParm.SHOW : recBuff[27];
                 voice = recBuff[28] == 255 ? DefaultParm.VOICE_MODE : recBuff[28];
@@ -397,7 +396,7 @@ namespace LedTest
                     }                 
                     displayIndex = Convert.ToString(recBuff[33] & 0x0f);
                     errorTime = Convert.ToString(recBuff[34]);
-                    errAction = Convert.ToInt16((recBuff[33] & 0x30)>>4);
+                    errAction = (recBuff[33] & 0x30)>>4;
                 }
                 else
                 {
