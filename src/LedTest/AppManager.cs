@@ -21,7 +21,7 @@ namespace LedTest
         public static int voice;                //语音模块(2.2.4)
         public static int device;               //接口设备
         public static string voiceContent;      //语音内容(2.2.4)
-        public static int rs485Badurt;          //RS485波特率(2.2.4)
+        public static int rs485BaudRate;          //RS485波特率(2.2.4)
         public static int unitHeight;           //单元板高度
         public static int colorOrder;           //颜色设置(2.2.4)
         public static string ntpTime;           //NTP对时时间
@@ -34,9 +34,9 @@ namespace LedTest
         /// type 0 sends over UDP to ip, type 1 over serial port; any other type sends nothing but
         /// still resets recState.
         /// </summary>
-        public static void Set(int type, string ip, string port, int baudRate, int show, int voice, int device, string voiceContent, int rs485Badurt, int unitHeight, int ntpTime, int timeZero, int colorOrder, byte errDisplay, int errorTime)
+        public static void Set(int type, string ip, string port, int baudRate, int show, int voice, int device, string voiceContent, int rs485BaudRate, int unitHeight, int ntpTime, int timeZero, int colorOrder, byte errDisplay, int errorTime)
         {
-            byte[] sendBuff = SetBuffer(show, voice, device, voiceContent, rs485Badurt, unitHeight, ntpTime, timeZero, colorOrder, errDisplay, errorTime);
+            byte[] sendBuff = SetBuffer(show, voice, device, voiceContent, rs485BaudRate, unitHeight, ntpTime, timeZero, colorOrder, errDisplay, errorTime);
             recState = 0;
             switch (type)
             {
@@ -193,7 +193,7 @@ namespace LedTest
         /// Builds the set frame: 27-byte header, 8 setting bytes, 32 voice bytes, 3 time bytes, 11
         /// filler bytes and 2 terminator bytes, 83 bytes in total, matching dataLen.
         /// </summary>
-        private static byte[] SetBuffer(int show, int voice, int device, string voiceContent, int rs485Badurt, int unitHeight, int ntpTime, int timeZero, int colorOrder, byte errDisplay, int errorTime)
+        private static byte[] SetBuffer(int show, int voice, int device, string voiceContent, int rs485BaudRate, int unitHeight, int ntpTime, int timeZero, int colorOrder, byte errDisplay, int errorTime)
         {
             byte[] sendBuff = new byte[1024];
             // Voice text is sent as GB2312; longer text is cut to its first 32 bytes, which can
@@ -235,7 +235,7 @@ namespace LedTest
             sendBuff[nIndex++] = (byte)show;
             sendBuff[nIndex++] = (byte)voice;
             sendBuff[nIndex++] = (byte)device;
-            sendBuff[nIndex++] = (byte)rs485Badurt;
+            sendBuff[nIndex++] = (byte)rs485BaudRate;
             sendBuff[nIndex++] = (byte)unitHeight;
             sendBuff[nIndex++] = (byte)colorOrder;
             sendBuff[nIndex++] = (byte)errDisplay;
@@ -277,7 +277,7 @@ namespace LedTest
         /// Read frame with the same layout as the set frame but function code 0xf6; the card seems
         /// to ignore the payload, since only default values are passed.
         /// </summary>
-        private static byte[] ReadBuffer(int show = 1, int voice = 1, int device = 0, string voiceContent = "", int rs485Badurt = 1, int unitHeight = 0, int colorOrder = 0, int ntpTime = 60, int timeZero = 8)
+        private static byte[] ReadBuffer(int show = 1, int voice = 1, int device = 0, string voiceContent = "", int rs485BaudRate = 1, int unitHeight = 0, int colorOrder = 0, int ntpTime = 60, int timeZero = 8)
         {
             byte[] sendBuff = new byte[1024];
             byte[] gb2312VoiceContent = System.Text.Encoding.GetEncoding("gb2312").GetBytes(voiceContent);
@@ -316,7 +316,7 @@ namespace LedTest
             sendBuff[nIndex++] = (byte)show;
             sendBuff[nIndex++] = (byte)voice;
             sendBuff[nIndex++] = (byte)device;
-            sendBuff[nIndex++] = (byte)rs485Badurt;
+            sendBuff[nIndex++] = (byte)rs485BaudRate;
             sendBuff[nIndex++] = (byte)unitHeight;
             sendBuff[nIndex++] = (byte)colorOrder;
             sendBuff[nIndex++] = 0x11;
@@ -378,7 +378,7 @@ namespace LedTest
                 show = recBuff[27] == 255 ? DefaultParm.SHOW : recBuff[27];
                 voice = recBuff[28] == 255 ? DefaultParm.VOICE_MODE : recBuff[28];
                 device = recBuff[29] == 255 ? DefaultParm.DRIVER : recBuff[29];
-                rs485Badurt = recBuff[30] == 255 ? DefaultParm.RS485 : recBuff[30];
+                rs485BaudRate = recBuff[30] == 255 ? DefaultParm.RS485 : recBuff[30];
                 unitHeight = recBuff[31] == 255 ? DefaultParm.UNIT : recBuff[31];
                 colorOrder = recBuff[32] == 255 ? DefaultParm.COLOR : recBuff[32];
                 if (recBuff[33] != 255 && recBuff[34] != 255)

@@ -100,7 +100,7 @@ namespace LedTest
                     cbVoice.SelectedIndex = AppManager.voice;
                     cbDevice.SelectedIndex = AppManager.device;
                     tbVoiceContent.Text = AppManager.voiceContent;
-                    cbRs485.SelectedIndex = AppManager.rs485Badurt;
+                    cbRs485.SelectedIndex = AppManager.rs485BaudRate;
                     cbUnit.SelectedIndex = AppManager.unitHeight;
                     cbColor.SelectedIndex = AppManager.colorOrder;
                     tbNtpTime.Text = AppManager.ntpTime;
