@@ -25,7 +25,7 @@ namespace LedTest
         public static int unitHeight;           //单元板高度
         public static int colorOrder;           //颜色设置(2.2.4)
         public static string ntpTime;           //NTP对时时间
-        public static string timeZero;          //时区偏移
+        public static string timeZone;          //时区偏移
         public static bool errorEnable;            //异常显示开关
         public static string displayIndex;        //异常显示预案
         public static string errorTime;           //异常显示时间
@@ -34,9 +34,9 @@ namespace LedTest
         /// type 0 sends over UDP to ip, type 1 over serial port; any other type sends nothing but
         /// still resets recState.
         /// </summary>
-        public static void Set(int type, string ip, string port, int baudRate, int show, int voice, int device, string voiceContent, int rs485BaudRate, int unitHeight, int ntpTime, int timeZero, int colorOrder, byte errDisplay, int errorTime)
+        public static void Set(int type, string ip, string port, int baudRate, int show, int voice, int device, string voiceContent, int rs485BaudRate, int unitHeight, int ntpTime, int timeZone, int colorOrder, byte errDisplay, int errorTime)
         {
-            byte[] sendBuff = SetBuffer(show, voice, device, voiceContent, rs485BaudRate, unitHeight, ntpTime, timeZero, colorOrder, errDisplay, errorTime);
+            byte[] sendBuff = SetBuffer(show, voice, device, voiceContent, rs485BaudRate, unitHeight, ntpTime, timeZone, colorOrder, errDisplay, errorTime);
             recState = 0;
             switch (type)
             {
@@ -193,7 +193,7 @@ namespace LedTest
         /// Builds the set frame: 27-byte header, 8 setting bytes, 32 voice bytes, 3 time bytes, 11
         /// filler bytes and 2 terminator bytes, 83 bytes in total, matching dataLen.
         /// </summary>
-        private static byte[] SetBuffer(int show, int voice, int device, string voiceContent, int rs485BaudRate, int unitHeight, int ntpTime, int timeZero, int colorOrder, byte errDisplay, int errorTime)
+        private static byte[] SetBuffer(int show, int voice, int device, string voiceContent, int rs485BaudRate, int unitHeight, int ntpTime, int timeZone, int colorOrder, byte errDisplay, int errorTime)
         {
             byte[] sendBuff = new byte[1024];
             // Voice text is sent as GB2312; longer text is cut to its first 32 bytes, which can
@@ -252,10 +252,10 @@ namespace LedTest
                 }
             }
             // ntpTime goes out as two little-endian bytes, e.g. 300 gives 2C 01; only the low byte
-            // of timeZero is kept.
+            // of timeZone is kept.
             sendBuff[nIndex++] = (byte)ntpTime;
             sendBuff[nIndex++] = (byte)(ntpTime >> 8);
-            sendBuff[nIndex++] = (byte)timeZero;
+            sendBuff[nIndex++] = (byte)timeZone;
             sendBuff[nIndex++] = 0x16;
             sendBuff[nIndex++] = 0x17;
             sendBuff[nIndex++] = 0x18;
@@ -277,7 +277,7 @@ namespace LedTest
         /// Read frame with the same layout as the set frame but function code 0xf6; the card seems
         /// to ignore the payload, since only default values are passed.
         /// </summary>
-        private static byte[] ReadBuffer(int show = 1, int voice = 1, int device = 0, string voiceContent = "", int rs485BaudRate = 1, int unitHeight = 0, int colorOrder = 0, int ntpTime = 60, int timeZero = 8)
+        private static byte[] ReadBuffer(int show = 1, int voice = 1, int device = 0, string voiceContent = "", int rs485BaudRate = 1, int unitHeight = 0, int colorOrder = 0, int ntpTime = 60, int timeZone = 8)
         {
             byte[] sendBuff = new byte[1024];
             byte[] gb2312VoiceContent = System.Text.Encoding.GetEncoding("gb2312").GetBytes(voiceContent);
@@ -334,7 +334,7 @@ namespace LedTest
             }
             sendBuff[nIndex++] = (byte)ntpTime;
             sendBuff[nIndex++] = (byte)(ntpTime >> 8);
-            sendBuff[nIndex++] = (byte)timeZero;
+            sendBuff[nIndex++] = (byte)timeZone;
             sendBuff[nIndex++] = 0x16;
             sendBuff[nIndex++] = 0x17;
             sendBuff[nIndex++] = 0x18;
@@ -410,12 +410,12 @@ namespace LedTest
                 if (recBuff[28] == 255)
                 {
                     ntpTime = DefaultParm.NTP_TIME;
-                    timeZero = DefaultParm.NTP_TIMEZERO;
+                    timeZone = DefaultParm.NTP_TIMEZONE;
                 }
                 if (recBuff[67] != 255 && recBuff[68] != 255 && recBuff[69] != 255)
                 {
                     ntpTime = Convert.ToString(recBuff[68] << 8 | recBuff[67]);
-                    timeZero = Convert.ToString(recBuff[69]);
+                    timeZone = Convert.ToString(recBuff[69]);
                 }
                 else
                 {
@@ -423,7 +423,7 @@ namespace LedTest
                     // read above.
                     voice = DefaultParm.VOICE_MODE;
                     ntpTime = DefaultParm.NTP_TIME;
-                    timeZero = DefaultParm.NTP_TIMEZERO;
+                    timeZone = DefaultParm.NTP_TIMEZONE;
                 }
                 byte[] gb2312Buff = new byte[32];
                 Array.Copy(recBuff, 35, gb2312Buff, 0, 32);

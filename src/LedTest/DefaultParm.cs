@@ -26,6 +26,6 @@ namespace LedTest
         /// Kept as strings to match the string fields in AppManager.
         /// </summary>
         public const string NTP_TIME = "60";
-        public const string NTP_TIMEZERO = "8";
+        public const string NTP_TIMEZONE = "8";
     }
 }

@@ -12,7 +12,7 @@ namespace LedTest
     {
         private TableLayoutPanel table = new TableLayoutPanel { ColumnCount = 4, AutoSize = true, Dock = DockStyle.Fill };
         internal ComboBox cbType, cbCom, cbBaud, cbShow, cbVoice, cbDevice, cbRs485, cbUnit, cbColor, cbErrAction;
-        internal TextBox tbIp, tbVoiceContent, tbNtpTime, tbTimeZero, tbDisplayIndex, tbErrorTime;
+        internal TextBox tbIp, tbVoiceContent, tbNtpTime, tbTimeZone, tbDisplayIndex, tbErrorTime;
         internal CheckBox chkErrorEnable;
         internal Button btnSet, btnRead;
         internal Label lblState = new Label { AutoSize = true };
@@ -35,7 +35,7 @@ namespace LedTest
             cbColor = Combo("颜色设置", DefaultParm.COLOR, "BGR顺序");
             Add("NTP服务器", new TextBox { Text = DefaultParm.NTP_SERVER, ReadOnly = true });
             tbNtpTime = Add("NTP对时时间", new TextBox { Text = DefaultParm.NTP_TIME });
-            tbTimeZero = Add("时区偏移", new TextBox { Text = DefaultParm.NTP_TIMEZERO });
+            tbTimeZone = Add("时区偏移", new TextBox { Text = DefaultParm.NTP_TIMEZONE });
             chkErrorEnable = Add("异常显示开关", new CheckBox { Checked = true });
             tbDisplayIndex = Add("异常显示预案", new TextBox { Text = DefaultParm.DISPLAY_INDEX });
             tbErrorTime = Add("异常显示时间", new TextBox { Text = DefaultParm.ERROR_TIME });
@@ -80,7 +80,7 @@ namespace LedTest
             {
                 // 异常显示字节: 高两位 01 为关闭, 第4-5位为异常处理方式, 低四位为异常显示预案
                 byte errDisplay = (byte)((chkErrorEnable.Checked ? 0 : 0x40) | cbErrAction.SelectedIndex << 4 | int.Parse(tbDisplayIndex.Text) & 0x0f);
-                AppManager.Set(cbType.SelectedIndex, tbIp.Text, cbCom.Text, int.Parse(cbBaud.Text), cbShow.SelectedIndex, cbVoice.SelectedIndex, cbDevice.SelectedIndex, tbVoiceContent.Text, cbRs485.SelectedIndex, cbUnit.SelectedIndex, int.Parse(tbNtpTime.Text), int.Parse(tbTimeZero.Text), cbColor.SelectedIndex, errDisplay, int.Parse(tbErrorTime.Text));
+                AppManager.Set(cbType.SelectedIndex, tbIp.Text, cbCom.Text, int.Parse(cbBaud.Text), cbShow.SelectedIndex, cbVoice.SelectedIndex, cbDevice.SelectedIndex, tbVoiceContent.Text, cbRs485.SelectedIndex, cbUnit.SelectedIndex, int.Parse(tbNtpTime.Text), int.Parse(tbTimeZone.Text), cbColor.SelectedIndex, errDisplay, int.Parse(tbErrorTime.Text));
                 ShowState("设置");
             }
             catch (Exception ex)
@@ -104,7 +104,7 @@ namespace LedTest
                     cbUnit.SelectedIndex = AppManager.unitHeight;
                     cbColor.SelectedIndex = AppManager.colorOrder;
                     tbNtpTime.Text = AppManager.ntpTime;
-                    tbTimeZero.Text = AppManager.timeZero;
+                    tbTimeZone.Text = AppManager.timeZone;
                     chkErrorEnable.Checked = AppManager.errorEnable;
                     tbDisplayIndex.Text = AppManager.displayIndex;
                     tbErrorTime.Text = AppManager.errorTime;

@@ -29,7 +29,7 @@ namespace LedTest.Tests
         {
             AppManager.Read(0, "127.0.0.1", "", 9600);
             Assert.Equal(49, AppManager.recState);
-            return string.Join("|", AppManager.show, AppManager.voice, AppManager.device, AppManager.voiceContent, AppManager.rs485BaudRate, AppManager.unitHeight, AppManager.colorOrder, AppManager.ntpTime, AppManager.timeZero, AppManager.errorEnable, AppManager.displayIndex, AppManager.errorTime, AppManager.errAction);
+            return string.Join("|", AppManager.show, AppManager.voice, AppManager.device, AppManager.voiceContent, AppManager.rs485BaudRate, AppManager.unitHeight, AppManager.colorOrder, AppManager.ntpTime, AppManager.timeZone, AppManager.errorEnable, AppManager.displayIndex, AppManager.errorTime, AppManager.errAction);
         }
 
         [Fact]

@@ -7,7 +7,7 @@ namespace LedTest.Tests
     {
         private static string Values(MainForm f)
         {
-            return string.Join("|", f.cbShow.SelectedIndex, f.cbVoice.SelectedIndex, f.cbDevice.SelectedIndex, f.tbVoiceContent.Text, f.cbRs485.SelectedIndex, f.cbUnit.SelectedIndex, f.cbColor.SelectedIndex, f.tbNtpTime.Text, f.tbTimeZero.Text, f.chkErrorEnable.Checked, f.tbDisplayIndex.Text, f.tbErrorTime.Text, f.cbErrAction.SelectedIndex);
+            return string.Join("|", f.cbShow.SelectedIndex, f.cbVoice.SelectedIndex, f.cbDevice.SelectedIndex, f.tbVoiceContent.Text, f.cbRs485.SelectedIndex, f.cbUnit.SelectedIndex, f.cbColor.SelectedIndex, f.tbNtpTime.Text, f.tbTimeZone.Text, f.chkErrorEnable.Checked, f.tbDisplayIndex.Text, f.tbErrorTime.Text, f.cbErrAction.SelectedIndex);
         }
 
         [Fact]
@@ -16,7 +16,7 @@ namespace LedTest.Tests
             using (MainForm form = new MainForm())
             {
                 form.Show();
-                Assert.Equal(string.Join("|", DefaultParm.SHOW, DefaultParm.VOICE_MODE, DefaultParm.DRIVER, DefaultParm.VOICE_CONTENT, DefaultParm.RS485, DefaultParm.UNIT, DefaultParm.COLOR, DefaultParm.NTP_TIME, DefaultParm.NTP_TIMEZERO, true, DefaultParm.DISPLAY_INDEX, DefaultParm.ERROR_TIME, DefaultParm.NORMAL_ACTION), Values(form));
+                Assert.Equal(string.Join("|", DefaultParm.SHOW, DefaultParm.VOICE_MODE, DefaultParm.DRIVER, DefaultParm.VOICE_CONTENT, DefaultParm.RS485, DefaultParm.UNIT, DefaultParm.COLOR, DefaultParm.NTP_TIME, DefaultParm.NTP_TIMEZONE, true, DefaultParm.DISPLAY_INDEX, DefaultParm.ERROR_TIME, DefaultParm.NORMAL_ACTION), Values(form));
                 Assert.Equal(new object[] { 0, DefaultParm.IP, DefaultParm.BAUDRATE232 }, new object[] { form.cbType.SelectedIndex, form.tbIp.Text, form.cbBaud.SelectedIndex });
                 form.tbIp.Text = "127.0.0.1";
                 form.cbShow.SelectedIndex = 0;
@@ -27,7 +27,7 @@ namespace LedTest.Tests
                 form.cbUnit.SelectedIndex = 1;
                 form.cbColor.SelectedIndex = 3;
                 form.tbNtpTime.Text = "600";
-                form.tbTimeZero.Text = "7";
+                form.tbTimeZone.Text = "7";
                 form.chkErrorEnable.Checked = false;
                 form.tbDisplayIndex.Text = "2";
                 form.tbErrorTime.Text = "9";
